@@ -63,8 +63,9 @@ namespace UITexMaker
                     // FreeImage keeps scanlines bottom-up, so the rows are flipped vertically to
                     // stand the right way up in GDI+.
                     bits.RotateFlip(RotateFlipType.Rotate180FlipX);
-                    // The Bitmap was built over FreeImage's own pixel memory, so it is only valid
-                    // until this Unload.
+                    // The Bitmap was built over FreeImage's own pixel memory, which this Unload
+                    // frees, so the bitmap returned is a copy that owns its pixels.
+                    bits = bits.Clone(new Rectangle(Point.Empty, bits.Size), pixelFormat);
                     FreeImage.Unload(dib);
                     return bits;
                 }

@@ -61,8 +61,8 @@ namespace UITexMaker
             this.szUITexFilename = szUITexFilename;
             // The companion .tga and .txt files share the sheet's folder and base name, e.g.
             // "a\b.uitex" gives "a\b.tga".
-            this.szUITgaFilename = szFolderPath + "\\" + szFilenameNoExt + ".tga";
-            this.szUITxtFilename = szFolderPath + "\\" + szFilenameNoExt + ".txt";
+            this.szUITgaFilename = Path.Combine(szFolderPath, szFilenameNoExt + ".tga");
+            this.szUITxtFilename = Path.Combine(szFolderPath, szFilenameNoExt + ".txt");
             if (bytesUITexImported != null)
                 this.bytesUITexImported = bytesUITexImported;
             UITexFileStructInitialize();
