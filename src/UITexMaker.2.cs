@@ -717,6 +717,7 @@ namespace UITexMaker
         {
             Bitmap bmpUITexMixed = AdmixAllImageLayer(uitFile);
             FreeImage.SaveBitmap(bmpUITexMixed, uitFile.szUITgaFilename, FREE_IMAGE_FORMAT.FIF_TARGA, FREE_IMAGE_SAVE_FLAGS.DEFAULT);
+            bmpUITexMixed.Dispose();
         }
 
         /// <summary>
@@ -794,12 +795,13 @@ namespace UITexMaker
         /// 导出 UITex 文件
         /// </summary>
         /// <param name="bForceSaveAs">是否强制为另存</param>
-        private void ExportUITexFile(Boolean bForceSaveAs)
+        /// <returns>是否已保存</returns>
+        private Boolean ExportUITexFile(Boolean bForceSaveAs)
         {
             if (dataGridViewImageList.Rows.Count <= 0)
             {
                 MessageBox.Show("还没有任何可以用来保存的图像数据。", "保存错误");
-                return;
+                return false;
             }
             // 检查图片路径
             if (toolStripStatusLabelFilename.Text == "" || bForceSaveAs)
@@ -813,10 +815,14 @@ namespace UITexMaker
                 {
                     toolStripStatusLabelFilename.Text = dlgSaveFile.FileName;
                 }
+                else
+                {
+                    return false;
+                }
             }
             if (toolStripStatusLabelFilename.Text == "")
             {
-                return;
+                return false;
             }
             try
             {
@@ -925,8 +931,9 @@ namespace UITexMaker
                 MessageBox.Show(ex.Message + "\n\n可能的出错原因：\n"
                     + "填写了分组（Group），但是没有填写相应的分组序号（G.Index）\n"
                     + "填写了分组（Group），但同分组下的不同帧使用了相同的分组序号（G.Index）", "数据组织错误（保存时）");
-                return;
+                return false;
             }
+            return true;
         }
 
         /// <summary>
@@ -951,17 +958,22 @@ namespace UITexMaker
                     MessageBox.Show("图像数据加载失败。\n\n" + uitImportFile.szUITgaFilename, "错误");
                     return;
                 }
-                // 更新消息栏
-                toolStripStatusLabelFilename.Text = szUITexFilename;
                 // 向内存加载文件
-                if (!uitImportFile.ImportUITexFile()) return;
+                if (!uitImportFile.ImportUITexFile())
+                {
+                    bmpTga.Dispose();
+                    return;
+                }
                 // 分析文件头
                 String szUIFlag = uitImportFile.GetStringInImportedBytes(0x00, 0x02);
                 if (szUIFlag != "UI")
                 {
                     MessageBox.Show("不是有效的 UITex 格式文件。\n\n" + uitImportFile.szUITexFilename, "数据组织错误（导入时）");
+                    bmpTga.Dispose();
                     return;
                 }
+                // 更新消息栏
+                toolStripStatusLabelFilename.Text = szUITexFilename;
                 Dictionary<Int32, Dictionary<String, Int32>> dicFrameData = new Dictionary<Int32, Dictionary<String, Int32>>();
                 Int32 nGroupDelayMode = uitImportFile.GetIntegerInImportedBytes(0x02, uitImportFile.dicUITexFileStruct["GroupDelayMode"].nByteSize);
                 Int32 nImageWidth = uitImportFile.GetIntegerInImportedBytes(0x04, uitImportFile.dicUITexFileStruct["ImageWidth"].nByteSize);
@@ -1063,6 +1075,7 @@ namespace UITexMaker
                     ffLayer.MouseEnter += new EventHandler(this.FlickFreeLayer_MouseEnter);
                     ffLayer.MouseLeave += new EventHandler(this.FlickFreeLayer_MouseLeave);
                 }
+                bmpTga.Dispose();
             }
             catch (Exception ex)
             {
@@ -1079,16 +1092,15 @@ namespace UITexMaker
             if (dataGridViewImageList.Rows.Count > 0)
             {
                 // Yes saves through Save As before clearing, and Cancel leaves everything
-                // untouched. A save that fails or is cancelled in its file dialog still lets the
-                // clear go ahead.
+                // untouched. So does a save that fails or is cancelled in its file dialog.
                 DialogResult dlgRslt = MessageBox.Show("此操作将清除所有正在处理的工作，是否保存当前工作？", "清除提示", MessageBoxButtons.YesNoCancel, MessageBoxIcon.Warning);
                 if (dlgRslt == DialogResult.Cancel)
                 {
                     return false;
                 }
-                if (dlgRslt == DialogResult.Yes)
+                if (dlgRslt == DialogResult.Yes && !ExportUITexFile(true))
                 {
-                    ExportUITexFile(true);
+                    return false;
                 }
             }
             if (ffLayerHovering != null)
@@ -1139,6 +1151,7 @@ namespace UITexMaker
                 // 检查文件的分辨率
                 FIBITMAP dib = FreeImage.Load(FREE_IMAGE_FORMAT.FIF_TARGA, szFilename, FREE_IMAGE_LOAD_FLAGS.DEFAULT);
                 uint bpp = FreeImage.GetBPP(dib);
+                FreeImage.Unload(dib);
                 // Only 32-bit images are accepted, because the tool's merged output keeps
                 // per-pixel alpha.
                 if (bpp != 32)

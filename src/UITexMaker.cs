@@ -100,12 +100,14 @@ namespace UITexMaker
         {
             try
             {
-                FileStream fs = new FileStream(szUITexFilename, FileMode.Open, FileAccess.Read, FileShare.None);
-                // The whole file is read in a single call, so files past int range cannot be
-                // loaded.
-                bytesUITexImported = new byte[(int)fs.Length];
-                fs.Read(bytesUITexImported, 0, (int)fs.Length);
-                fs.Close();
+                using (FileStream fs = new FileStream(szUITexFilename, FileMode.Open, FileAccess.Read, FileShare.None))
+                {
+                    // The whole file is read in a single call, so files past int range cannot be
+                    // loaded.
+                    bytesUITexImported = new byte[(int)fs.Length];
+                    fs.Read(bytesUITexImported, 0, (int)fs.Length);
+                    fs.Close();
+                }
                 return true;
             }
             catch (Exception e)
@@ -134,10 +136,8 @@ namespace UITexMaker
             if (nLength <= 0)
                 return;
             // Text is written in the system ANSI code page, then cut or zero-padded to nLength; an
-            // empty string writes nothing and leaves the size unchanged.
+            // empty string fills the whole field with zeros.
             byte[] bytes = Encoding.Default.GetBytes(szValue);
-            if (bytes.Length <= 0)
-                return;
             for (int i = 0; i < nLength; i++)
             {
                 if (i < bytes.Length)
@@ -173,8 +173,6 @@ namespace UITexMaker
             if (nLength <= 0)
                 return;
             byte[] bytes = Encoding.Default.GetBytes(szValue);
-            if (bytes.Length <= 0)
-                return;
             for (int i = 0; i < nLength; i++)
             {
                 if (i < bytes.Length)
@@ -194,9 +192,7 @@ namespace UITexMaker
         /// </summary>
         public string GetStringInImportedBytes(int nLocIndex, int nLength)
         {
-            // A field that reaches exactly to the end of the file is also rejected, since the
-            // check uses >= on the end offset.
-            if (nLocIndex >= bytesUITexImported.Length || (nLocIndex + nLength) >= bytesUITexImported.Length)
+            if (nLocIndex >= bytesUITexImported.Length || (nLocIndex + nLength) > bytesUITexImported.Length)
                 return null;
             byte[] bytes = new byte[nLength];
             for (int i = 0; i < nLength; i++)
@@ -240,11 +236,13 @@ namespace UITexMaker
         }
         public void SaveUITexFileToLocal()
         {
-            FileStream fs = new FileStream(szUITexFilename, FileMode.Create, FileAccess.Write, FileShare.None);
-            // Only the used part of the buffer, up to nUITexSize, is written, and any file already
-            // at that path is replaced.
-            fs.Write(bytesUITex, 0, nUITexSize);
-            fs.Close();
+            using (FileStream fs = new FileStream(szUITexFilename, FileMode.Create, FileAccess.Write, FileShare.None))
+            {
+                // Only the used part of the buffer, up to nUITexSize, is written, and any file
+                // already at that path is replaced.
+                fs.Write(bytesUITex, 0, nUITexSize);
+                fs.Close();
+            }
         }
     }
 
@@ -410,13 +408,13 @@ namespace UITexMaker
             // The order sets which state wins: custom highlight, then blocked drag, then dragging,
             // then hover.
             if (bMouseFocusedCustom1)
-                e.Graphics.DrawRectangle(new Pen(Brushes.Magenta, 3), new Rectangle(Point.Empty, penSize));
+                using (Pen pen = new Pen(Brushes.Magenta, 3)) e.Graphics.DrawRectangle(pen, new Rectangle(Point.Empty, penSize));
             else if (bDraggingLocationInvalid)
-                e.Graphics.DrawRectangle(new Pen(Brushes.Red, 3), new Rectangle(Point.Empty, penSize));
+                using (Pen pen = new Pen(Brushes.Red, 3)) e.Graphics.DrawRectangle(pen, new Rectangle(Point.Empty, penSize));
             else if (bMouseDragging)
-                e.Graphics.DrawRectangle(new Pen(Brushes.Blue, 3), new Rectangle(Point.Empty, penSize));
+                using (Pen pen = new Pen(Brushes.Blue, 3)) e.Graphics.DrawRectangle(pen, new Rectangle(Point.Empty, penSize));
             else if (bMouseFocused)
-                e.Graphics.DrawRectangle(new Pen(Brushes.Green, 3), new Rectangle(Point.Empty, penSize));
+                using (Pen pen = new Pen(Brushes.Green, 3)) e.Graphics.DrawRectangle(pen, new Rectangle(Point.Empty, penSize));
             Size fontSize = this.Size;
             // The frame number is drawn only on layers of at least 10×10 pixels.
             if (fontSize.Width >= 10 && this.Size.Height >= 10)

@@ -17,6 +17,14 @@ namespace UITexMaker.Tests
             Assert.Equal(1, Grid.Rows.Count);
             Assert.Equal(1, Canvas.Controls.Count);
 
+            // Yes, then Cancel in the Save As dialog, neither writes the open sheet nor clears.
+            string open = Path.Combine(Folder, "open.UITex");
+            Helpers.Get<ToolStripStatusLabel>(Form, "toolStripStatusLabelFilename").Text = open;
+            Answers.MessageAnswer = DialogResult.Yes;
+            Click("buttonClearWorkSpace");
+            Assert.Equal(1, Grid.Rows.Count);
+            Assert.False(File.Exists(open));
+
             Answers.MessageAnswer = DialogResult.No;
             Click("buttonClearWorkSpace");
             Assert.Equal(0, Grid.Rows.Count);
@@ -30,7 +38,7 @@ namespace UITexMaker.Tests
             Assert.Equal(0, Canvas.Controls.Count);
             Assert.True(File.Exists(Path.Combine(Folder, "kept.UITex")));
             Assert.True(File.Exists(Path.Combine(Folder, "kept.tga")));
-            Assert.Equal(3, Answers.Messages.Count);
+            Assert.Equal(4, Answers.Messages.Count);
             Assert.All(Answers.Messages, m => Assert.StartsWith("此操作将清除所有正在处理的工作", m));
         }
     }

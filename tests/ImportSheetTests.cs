@@ -38,6 +38,7 @@ namespace UITexMaker.Tests
             Helpers.Call(Form, "ImportUITexFile", Path.Combine(Folder, "unsigned.UITex"));
 
             Assert.Equal(0, Grid.Rows.Count);
+            Assert.Equal("", Helpers.Get<ToolStripStatusLabel>(Form, "toolStripStatusLabelFilename").Text);
             Assert.Equal(2, Answers.Messages.Count);
             Assert.StartsWith("没有与 UITex 文件配对的 Tga 文件", Answers.Messages[0]);
             Assert.StartsWith("不是有效的 UITex 格式文件", Answers.Messages[1]);

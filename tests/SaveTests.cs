@@ -68,6 +68,11 @@ namespace UITexMaker.Tests
             Click("buttonExportUITex");
             Assert.Equal(2, Answers.Messages.Count);
             Assert.Equal(new[] { "a.tga", "sheet.tga" }, Directory.GetFiles(Folder).Select(Path.GetFileName).OrderBy(n => n));
+
+            // An empty string still takes its whole fixed-width field.
+            object file = Activator.CreateInstance(typeof(FlickFreeLayer).Assembly.GetType("UITexMaker.UITexFile"), sheet);
+            Helpers.Call(file, "AppendString", "", 64);
+            Assert.Equal(2 + 64, Helpers.Get<int>(file, "nUITexSize"));
         }
     }
 }
