@@ -1004,7 +1004,7 @@ namespace UITexMaker
                 // 分析剩余文件头
                 nOffset -= uitImportFile.dicUITexFileStruct["EndsOfFrameSpace"].nByteSize;
                 // 分析分组信息
-                for (Int32 nCurrentFrameIndex = 0; nCurrentFrameIndex < nGroupCount; nCurrentFrameIndex++)
+                for (Int32 nCurrentGroupIndex = 0; nCurrentGroupIndex < nGroupCount; nCurrentGroupIndex++)
                 {
                     Int32 nGroupFrameCount = uitImportFile.GetIntegerInImportedBytes(nOffset, uitImportFile.dicUITexFileStruct["GroupFrameCount"].nByteSize);
                     nOffset += uitImportFile.dicUITexFileStruct["GroupFrameCount"].nByteSize;
@@ -1024,7 +1024,7 @@ namespace UITexMaker
                         // KeyNotFoundException. A frame listed in two groups throws on the
                         // duplicate key Add. Both cases abort the whole import through the catch
                         // below.
-                        dicFrameData[nGroupFrameIndexValue].Add("Group", nCurrentFrameIndex);
+                        dicFrameData[nGroupFrameIndexValue].Add("Group", nCurrentGroupIndex);
                         dicFrameData[nGroupFrameIndexValue].Add("GroupOrderIndex", nGroupFrameIndex);
                         dicFrameData[nGroupFrameIndexValue].Add("GroupFrameDelay", nGroupFrameDelay);
                     }
