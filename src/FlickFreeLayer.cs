@@ -14,7 +14,7 @@ namespace UITexMaker
         private Panel panelParent;
         private string szFullImageFilename;
         private bool bMouseFocused, bMouseDragging, bDraggingLocationInvalid;
-        private bool bMouseFocusedCustom1;
+        private bool bMouseFocusedInList;
         private Point pointDraggingOriginalRecordLocation, pointDraggingOriginalMouseDownPosition, pointDraggingLastValidLocation;
         private bool bIsNonfileImage;
 
@@ -37,15 +37,15 @@ namespace UITexMaker
                 return bmpImage;
             }
         }
-        public bool MouseFocusedCustom1
+        public bool MouseFocusedInList
         {
             get
             {
-                return bMouseFocusedCustom1;
+                return bMouseFocusedInList;
             }
             set
             {
-                bMouseFocusedCustom1 = value;
+                bMouseFocusedInList = value;
                 this.Refresh();
             }
         }
@@ -164,9 +164,9 @@ namespace UITexMaker
             // The border is drawn one pixel inside the right and bottom edges so it stays visible;
             // Math.Max keeps a 1-pixel layer at least 1 wide.
             Size penSize = new Size(Math.Max(1, this.Width - 1), Math.Max(1, this.Height - 1));
-            // The order sets which state wins: custom highlight, then blocked drag, then dragging,
-            // then hover.
-            if (bMouseFocusedCustom1)
+            // The order sets which state wins: the image list's highlight, then blocked drag, then
+            // dragging, then hover.
+            if (bMouseFocusedInList)
                 using (Pen pen = new Pen(Brushes.Magenta, 3)) e.Graphics.DrawRectangle(pen, new Rectangle(Point.Empty, penSize));
             else if (bDraggingLocationInvalid)
                 using (Pen pen = new Pen(Brushes.Red, 3)) e.Graphics.DrawRectangle(pen, new Rectangle(Point.Empty, penSize));

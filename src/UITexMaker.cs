@@ -578,7 +578,7 @@ namespace UITexMaker
             DataGridViewRow dgvrow = dataGridViewImageList.Rows[e.RowIndex];
             // Assumes every row's Tag holds its layer, as AddImageLayerToImageList sets it.
             FlickFreeLayer ffLayer = dgvrow.Tag as FlickFreeLayer;
-            ffLayer.MouseFocusedCustom1 = true;
+            ffLayer.MouseFocusedInList = true;
             toolStripStatusLabelCommonInfo.Text = Path.GetFileName(ffLayer.ImageFilename);
         }
 
@@ -587,7 +587,7 @@ namespace UITexMaker
             if (e.RowIndex < 0) return;
             DataGridViewRow dgvrow = dataGridViewImageList.Rows[e.RowIndex];
             FlickFreeLayer ffLayer = dgvrow.Tag as FlickFreeLayer;
-            ffLayer.MouseFocusedCustom1 = false;
+            ffLayer.MouseFocusedInList = false;
             toolStripStatusLabelCommonInfo.Text = "";
         }
 
