@@ -74,7 +74,7 @@ namespace UITexMaker
             dicUITexFileStruct.Add("FileHeader", new UITexField(2));
             // The two-byte "UI" signature goes into the buffer at once, so nUITexSize is 2 once
             // the constructor returns.
-            AppendString("UI", 2);
+            AppendString("UI", dicUITexFileStruct["FileHeader"].nByteSize);
             dicUITexFileStruct.Add("GroupDelayMode", new UITexField(2));
             dicUITexFileStruct.Add("ImageWidth", new UITexField(4));
             dicUITexFileStruct.Add("ImageHeigth", new UITexField(4));

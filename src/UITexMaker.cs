@@ -894,7 +894,7 @@ namespace UITexMaker
                     }
                 }
                 // 剩余预留区空间
-                uitMadeFile.ModifyUITexSize(0 - 0x04);
+                uitMadeFile.ModifyUITexSize(-uitMadeFile.dicUITexFileStruct["EndsOfFrameSpace"].nByteSize);
                 // 分组信息
                 foreach (Int32 nGroupID in uitMadeFile.sdicGroupData.Keys)
                 {
@@ -965,7 +965,7 @@ namespace UITexMaker
                     return;
                 }
                 // 分析文件头
-                String szUIFlag = uitImportFile.GetStringInImportedBytes(0x00, 0x02);
+                String szUIFlag = uitImportFile.GetStringInImportedBytes(0x00, uitImportFile.dicUITexFileStruct["FileHeader"].nByteSize);
                 if (szUIFlag != "UI")
                 {
                     MessageBox.Show("不是有效的 UITex 格式文件。\n\n" + uitImportFile.szUITexFilename, "数据组织错误（导入时）");
