@@ -174,9 +174,8 @@ namespace UITexMaker
                 using (Pen pen = new Pen(Brushes.Blue, 3)) e.Graphics.DrawRectangle(pen, new Rectangle(Point.Empty, penSize));
             else if (bMouseFocused)
                 using (Pen pen = new Pen(Brushes.Green, 3)) e.Graphics.DrawRectangle(pen, new Rectangle(Point.Empty, penSize));
-            Size fontSize = this.Size;
             // The frame number is drawn only on layers of at least 10×10 pixels.
-            if (fontSize.Width >= 10 && this.Size.Height >= 10)
+            if (this.Size.Width >= 10 && this.Size.Height >= 10)
                 e.Graphics.DrawString(FrameIndex.ToString(), fontFrameIndex, Brushes.Blue, new PointF(2f, 2f));
         }
         private void FlickFreeLayer_MouseDown(object sender, MouseEventArgs e)
